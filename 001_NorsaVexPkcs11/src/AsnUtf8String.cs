@@ -1,0 +1,68 @@
+using System;
+using System.Text;
+
+namespace NorsaVex.Pkcs11
+{
+    public class AsnUtf8String : System.Security.Cryptography.AsnEncodedData
+    {
+        public AsnUtf8String(string value)
+        {
+            this.Value = value;
+        }
+
+        public AsnUtf8String(byte[] rawData)
+        {
+            this.RawData = rawData;
+        }
+
+        public AsnUtf8String(int p, byte[] value)
+
+        {
+            this.From(value);
+        }
+
+        public string Value
+        {
+            get
+            {
+                byte[] raw = this.RawData;
+                // Content starts at index 2 with raw[1] as its byte count, so only lengths below
+                // 128 read back.
+                return System.Text.Encoding.UTF8.GetString(raw, 2, raw[1]);
+            }
+            set
+            {
+                byte[] v = System.Text.Encoding.UTF8.GetBytes(value);
+                this.From(v);
+            }
+        }
+
+        private void From(byte[] ba)
+        {
+            try
+            {
+                // The length counts encoded bytes, not characters, since UTF-8 may use several
+                // bytes per character.
+                int byteLength = ba.Length;
+
+                AsnLength asnLength = new AsnLength(byteLength);
+
+                this.RawData = new byte[asnLength.Offset + byteLength];
+                // Util.Parse maps tag 0x08 to this class; both places must keep the same tag.
+                this.RawData[0] = 0x08;
+                int idx = 1;
+                foreach (byte v in asnLength.RawData)
+                {
+                    this.RawData[idx] = v;
+                    idx++;
+                }
+                foreach (byte v in ba)
+                {
+                    this.RawData[idx] = v;
+                    idx++;
+                }
+            }
+            catch (Exception e) { throw; }
+        }
+    }
+}
