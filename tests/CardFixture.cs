@@ -1,0 +1,56 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Cryptware.NCryptoki;
+using NorsaVex.Pkcs11;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// A fresh SoftHSM2 token, made by stubs/card/make-card.sh, loaded once through the library as
+    /// the Bit4Id driver (a bit4ipki.dll link beside the tests).
+    /// </summary>
+    public class CardFixture
+    {
+        public const string UserPin = "1234";
+        public const string SoPin = "12345678";
+        public const string Label = "NorsaVex card";
+
+        public CardFixture()
+        {
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Security.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            var cardDir = Path.Combine(Path.GetTempPath(), "norsavex-card-" + Process.GetCurrentProcess().Id);
+            var script = Process.Start(new ProcessStartInfo("bash",
+                string.Join(" ", Path.Combine(root, "stubs/card/make-card.sh"), cardDir, UserPin, SoPin, AppDomain.CurrentDomain.BaseDirectory, "bit4ipki.dll"))
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            script.StandardOutput.ReadToEnd();
+            script.WaitForExit();
+            Assert.Equal(0, script.ExitCode);
+            Environment.SetEnvironmentVariable("SOFTHSM2_CONF", Path.Combine(cardDir, "softhsm2.conf"));
+
+            Pkcs11.InitCryptokiFiles(new[] { Manufacturer.Bit4Id });
+            CryptokiFile = Pkcs11.CryptokiFileList.Single();
+            Slot = CryptokiFile.Cryptoki.ActiveSlots.Single(s => s.Token.Info.Label == Label);
+        }
+
+        public CryptokiFile CryptokiFile { get; private set; }
+        public Slot Slot { get; private set; }
+
+        public Session LoggedInSession()
+        {
+            var session = Pkcs11.OpenSession(Slot);
+            int rv = session.Login(UserType.User, UserPin);
+            Assert.True(rv == 0 || rv == 0x100, "login " + rv);
+            return session;
+        }
+    }
+
+    [CollectionDefinition("Card")]
+    public class CardCollection : ICollectionFixture<CardFixture>
+    {
+    }
+}
