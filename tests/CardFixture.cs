@@ -4,6 +4,14 @@ using System.IO;
 using System.Linq;
 using Cryptware.NCryptoki;
 using NorsaVex.Pkcs11;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 using Xunit;
 
 namespace Security.Tests
@@ -46,6 +54,25 @@ namespace Security.Tests
             int rv = session.Login(UserType.User, UserPin);
             Assert.True(rv == 0 || rv == 0x100, "login " + rv);
             return session;
+        }
+
+        /// <summary>
+        /// A certificate for a card key, issued by a key pair made here.
+        /// </summary>
+        public static System.Security.Cryptography.X509Certificates.X509Certificate2 CertificateFor(RSAPublicKey key, string subject)
+        {
+            var generator = new RsaKeyPairGenerator();
+            generator.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
+            AsymmetricCipherKeyPair issuer = generator.GenerateKeyPair();
+            var certificate = new X509V3CertificateGenerator();
+            certificate.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));
+            certificate.SetIssuerDN(new X509Name("CN=Test CA"));
+            certificate.SetSubjectDN(new X509Name(subject));
+            certificate.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            certificate.SetNotAfter(DateTime.UtcNow.AddYears(1));
+            certificate.SetPublicKey(new RsaKeyParameters(false, new BigInteger(1, key.Modulus), new BigInteger(1, key.PublicExponent)));
+            var der = certificate.Generate(new Asn1SignatureFactory("SHA256WithRSA", issuer.Private)).GetEncoded();
+            return new System.Security.Cryptography.X509Certificates.X509Certificate2(der);
         }
     }
 

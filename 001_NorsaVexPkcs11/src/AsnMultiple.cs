@@ -100,9 +100,9 @@ namespace NorsaVex.Pkcs11
                     // content byte.
                     AsnLength length = new AsnLength(raw);
 
-                    int eos = length.Value;
+                    int eos = length.Offset + length.Value;
                     int index = length.Offset;
-                    for (; index <= eos; )
+                    for (; index < eos; )
                     {
                         // Each member's tag is at index, so its length is read from index + 1.
                         AsnLength memberLength = new AsnLength(raw, index);

@@ -50,14 +50,15 @@ namespace NorsaVex.Pkcs11
 		public static Manufacturer GetManufacturer(CryptokiFile cryptokiFile)
 		{
 			// Contains is an ordinal, case-sensitive match, so the stored file name must carry
-			// exactly the casing tested here to be recognised.
+			// exactly the casing tested here to be recognised; the HID driver's name is loaded in
+			// several casings, so it is matched ignoring case.
 			if (cryptokiFile.FileName.Contains(@"gclib.dll"))
 				return Manufacturer.Gemalto;
 			
             if (cryptokiFile.FileName.Contains(@"bit4ipki.dll"))
                 return Manufacturer.Bit4Id;
 
-            if (cryptokiFile.FileName.Contains("BixIdprot.dll"))
+            if (cryptokiFile.FileName.IndexOf("BixIdprot.dll", StringComparison.OrdinalIgnoreCase) >= 0)
                 return Manufacturer.Hid;
 
             if (cryptokiFile.FileName.Contains("otp11.dll"))
