@@ -207,4 +207,232 @@ namespace VelreTix.CertificateRenewalService {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         HttpVersionNotSupported,
     }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public partial class AuthenticateRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="Authenticate", Namespace="http://tempuri.org/", Order=0)]
+        public VelreTix.CertificateRenewalService.AuthenticateRequestBody Body;
+        
+        public AuthenticateRequest() {
+        }
+        
+        public AuthenticateRequest(VelreTix.CertificateRenewalService.AuthenticateRequestBody Body) {
+            this.Body = Body;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://tempuri.org/")]
+    public partial class AuthenticateRequestBody {
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public byte[] certificate;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public byte[] signature;
+        
+        public AuthenticateRequestBody() {
+        }
+        
+        public AuthenticateRequestBody(byte[] certificate, byte[] signature) {
+            this.certificate = certificate;
+            this.signature = signature;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public partial class AuthenticateResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="AuthenticateResponse", Namespace="http://tempuri.org/", Order=0)]
+        public VelreTix.CertificateRenewalService.AuthenticateResponseBody Body;
+        
+        public AuthenticateResponse() {
+        }
+        
+        public AuthenticateResponse(VelreTix.CertificateRenewalService.AuthenticateResponseBody Body) {
+            this.Body = Body;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://tempuri.org/")]
+    public partial class AuthenticateResponseBody {
+        
+        [System.Runtime.Serialization.DataMemberAttribute(Order=0)]
+        public VelreTix.CertificateRenewalService.HttpStatusCode AuthenticateResult;
+        
+        public AuthenticateResponseBody() {
+        }
+        
+        public AuthenticateResponseBody(VelreTix.CertificateRenewalService.HttpStatusCode AuthenticateResult) {
+            this.AuthenticateResult = AuthenticateResult;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public partial class GetCertificateRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="GetCertificate", Namespace="http://tempuri.org/", Order=0)]
+        public VelreTix.CertificateRenewalService.GetCertificateRequestBody Body;
+        
+        public GetCertificateRequest() {
+        }
+        
+        public GetCertificateRequest(VelreTix.CertificateRenewalService.GetCertificateRequestBody Body) {
+            this.Body = Body;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://tempuri.org/")]
+    public partial class GetCertificateRequestBody {
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public byte[] certificate;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public byte[] signature;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string csr;
+        
+        public GetCertificateRequestBody() {
+        }
+        
+        public GetCertificateRequestBody(byte[] certificate, byte[] signature, string csr) {
+            this.certificate = certificate;
+            this.signature = signature;
+            this.csr = csr;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public partial class GetCertificateResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="GetCertificateResponse", Namespace="http://tempuri.org/", Order=0)]
+        public VelreTix.CertificateRenewalService.GetCertificateResponseBody Body;
+        
+        public GetCertificateResponse() {
+        }
+        
+        public GetCertificateResponse(VelreTix.CertificateRenewalService.GetCertificateResponseBody Body) {
+            this.Body = Body;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://tempuri.org/")]
+    public partial class GetCertificateResponseBody {
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string GetCertificateResult;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(Order=1)]
+        public VelreTix.CertificateRenewalService.HttpStatusCode status;
+        
+        public GetCertificateResponseBody() {
+        }
+        
+        public GetCertificateResponseBody(string GetCertificateResult, VelreTix.CertificateRenewalService.HttpStatusCode status) {
+            this.GetCertificateResult = GetCertificateResult;
+            this.status = status;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public partial class RegisterNewCertificateToActivIdRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="RegisterNewCertificateToActivId", Namespace="http://tempuri.org/", Order=0)]
+        public VelreTix.CertificateRenewalService.RegisterNewCertificateToActivIdRequestBody Body;
+        
+        public RegisterNewCertificateToActivIdRequest() {
+        }
+        
+        public RegisterNewCertificateToActivIdRequest(VelreTix.CertificateRenewalService.RegisterNewCertificateToActivIdRequestBody Body) {
+            this.Body = Body;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://tempuri.org/")]
+    public partial class RegisterNewCertificateToActivIdRequestBody {
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public byte[] newCertificate;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public byte[] oldCertificate;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public byte[] signature;
+        
+        public RegisterNewCertificateToActivIdRequestBody() {
+        }
+        
+        public RegisterNewCertificateToActivIdRequestBody(byte[] newCertificate, byte[] oldCertificate, byte[] signature) {
+            this.newCertificate = newCertificate;
+            this.oldCertificate = oldCertificate;
+            this.signature = signature;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public partial class RegisterNewCertificateToActivIdResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="RegisterNewCertificateToActivIdResponse", Namespace="http://tempuri.org/", Order=0)]
+        public VelreTix.CertificateRenewalService.RegisterNewCertificateToActivIdResponseBody Body;
+        
+        public RegisterNewCertificateToActivIdResponse() {
+        }
+        
+        public RegisterNewCertificateToActivIdResponse(VelreTix.CertificateRenewalService.RegisterNewCertificateToActivIdResponseBody Body) {
+            this.Body = Body;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://tempuri.org/")]
+    public partial class RegisterNewCertificateToActivIdResponseBody {
+        
+        [System.Runtime.Serialization.DataMemberAttribute(Order=0)]
+        public VelreTix.CertificateRenewalService.HttpStatusCode RegisterNewCertificateToActivIdResult;
+        
+        public RegisterNewCertificateToActivIdResponseBody() {
+        }
+        
+        public RegisterNewCertificateToActivIdResponseBody(VelreTix.CertificateRenewalService.HttpStatusCode RegisterNewCertificateToActivIdResult) {
+            this.RegisterNewCertificateToActivIdResult = RegisterNewCertificateToActivIdResult;
+        }
+    }
 }

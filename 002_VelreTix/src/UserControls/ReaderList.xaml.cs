@@ -11,7 +11,6 @@ using NorsaVex.Pkcs11;
 using NorsaVex.Pkcs11.Properties;
 using Cryptware.NCryptoki;
 using Pkcs11 = NorsaVex.Pkcs11.Pkcs11;
-using Token = NorsaVex.Pkcs11.Token;
 
 
 namespace VelreTix.UserControls
@@ -122,7 +121,7 @@ namespace VelreTix.UserControls
 			try {
 				// The Bit4id library is finalized and initialized again before the refresh so that
 				// tokens plugged in since start-up become visible.
-				var bit4Id = Pkcs11.CryptokiFileList.Find(cr => cr.Manufacturer.Equals(Manufacturer.Bit4id));
+				var bit4Id = Pkcs11.CryptokiFileList.Find(cr => cr.Manufacturer.Equals(Manufacturer.Bit4Id));
 				if (bit4Id != null) {
 					bit4Id.Cryptoki.Finalize();
 					bit4Id.Cryptoki.Initialize(true);
@@ -170,7 +169,7 @@ namespace VelreTix.UserControls
 			// Tokens are matched by serial number and not by slot ID, so a token that moves to
 			// another slot is not added twice.
 			lock (_readers) {
-				var oldBit4IdReaders = _readers.Where(reader => reader.Cryptoki.Manufacturer.Equals(Manufacturer.Bit4id)).ToList();
+				var oldBit4IdReaders = _readers.Where(reader => reader.Cryptoki.Manufacturer.Equals(Manufacturer.Bit4Id)).ToList();
 				var bit4IdActiveSlots = new List<Slot>();
 				foreach (
 					var x in

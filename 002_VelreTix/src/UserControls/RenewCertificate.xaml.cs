@@ -19,6 +19,7 @@ using Org.BouncyCastle.Asn1;
 using VelreTix;
 using VelreTix.CertificateRenewalService;
 using VelreTix.Helpers;
+using Key = Cryptware.NCryptoki.Key;
 
 namespace VelreTix.UserControls
 {

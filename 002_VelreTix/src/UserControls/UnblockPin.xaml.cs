@@ -6,7 +6,6 @@ using NorsaVex.Pkcs11;
 using VelreTix.Helpers;
 using VelreTix.Properties;
 using NorsaVex.Pkcs11.Properties;
-using NorsaVex.Pkcs11.Utils;
 using System.Globalization;
 
 namespace VelreTix.UserControls
@@ -78,7 +77,7 @@ namespace VelreTix.UserControls
                 soPinString = soPinString.Replace(" ", "");
                 if (soPinString.Length != 8)
                 {
-                    MessageBox.Show(Window.GetWindow(MainWindow.Instance), String.Format(Resources.WrongPukLength, 8), ResourcesCommon.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    MessageBox.Show(Window.GetWindow(MainWindow.Instance), String.Format(Properties.Resources.WrongPukLength, 8), ResourcesCommon.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                     return;
                 }
                 try
@@ -139,7 +138,7 @@ namespace VelreTix.UserControls
                 try
                 {
                     Pkcs11.CheckResult(SessionSingleton.GetSession().InitPIN(pin1));
-                    MessageBox.Show(Resources.UnblockPin_PinUnblocked, Resources.UnlockPin, MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show(Properties.Resources.UnblockPin_PinUnblocked, Properties.Resources.UnlockPin, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 finally
                 {

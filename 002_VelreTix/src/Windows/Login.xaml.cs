@@ -45,7 +45,7 @@ namespace VelreTix.Windows
                     int rv = SessionSingleton.GetSession().Login(UserType.User, pin);
                     // A locked PIN is checked before CheckResult so that the user is sent to the
                     // unblock screen instead of the general error path.
-                    if (rv == Pkcs11Constants.CKR_USER_PIN_LOCKED)
+                    if (rv == (int)Result.PinLocked)
                     {
                         ErrorHandler.HandleError(new Exception(Tools.TranslateExceptionMessage(rv, false)), true);
 
