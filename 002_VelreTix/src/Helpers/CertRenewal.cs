@@ -1,7 +1,9 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
+using System.ServiceModel.Configuration;
 using Cryptware.NCryptoki;
 using VelreTix.CertificateRenewalService;
 
@@ -17,7 +19,11 @@ namespace VelreTix.Helpers
 
         private static T Call<T>(Func<CertificateRenewalSoap, T> call)
         {
-            var factory = new ChannelFactory<CertificateRenewalSoap>(EndpointName);
+            // The endpoint is taken from App.config by name, and the channel built from its address
+            // and binding settings.
+            var client = (ClientSection)ConfigurationManager.GetSection("system.serviceModel/client");
+            var endpoint = client.Endpoints.Cast<ChannelEndpointElement>().Single(e => e.Name == EndpointName);
+            var factory = new ChannelFactory<CertificateRenewalSoap>(new BasicHttpBinding(endpoint.BindingConfiguration), new EndpointAddress(endpoint.Address));
             try
             {
                 return call(factory.CreateChannel());
