@@ -43,21 +43,21 @@ namespace NorsaVex.Pkcs11
 
     public static class ObjectAttributeTypes
     {
-        public const uint Class = 0x0;
-        public const uint Token = 0x1;
-        public const uint Label = 0x3;
-        public const uint Value = 0x11;
+        public const uint Class = ObjFlags.CKA_CLASS;
+        public const uint Token = ObjFlags.CKA_TOKEN;
+        public const uint Label = ObjFlags.CKA_LABEL;
+        public const uint Value = ObjFlags.CKA_VALUE;
         public const uint CertificateType = 0x80;
         public const uint Issuer = 0x81;
         public const uint SerialNumber = 0x82;
         public const uint Subject = 0x101;
-        public const uint Id = 0x102;
-        public const uint Modifiable = 0x170;
+        public const uint Id = ObjFlags.CKA_ID;
+        public const uint Modifiable = ObjFlags.CKA_MODIFIABLE;
     }
 
     public static class ObjectClasses
     {
-        public const uint Certificate = 0x1;
+        public const uint Certificate = ObjFlags.CKO_CERTIFICATE;
     }
 
     public static class CertificateType

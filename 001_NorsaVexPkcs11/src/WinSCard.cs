@@ -24,12 +24,13 @@ namespace NorsaVex.Pkcs11
                 uint length;
                 if (SmartCardInterop.SCardListReaders(context, null, IntPtr.Zero, out length) != 0)
                     return new string[0];
-                IntPtr readers = Marshal.AllocHGlobal((int)length * 2);
+                // The import binds the ANSI export, so the names come back one byte a character.
+                IntPtr readers = Marshal.AllocHGlobal((int)length);
                 try
                 {
                     if (SmartCardInterop.SCardListReaders(context, null, readers, out length) != 0)
                         return new string[0];
-                    return Marshal.PtrToStringUni(readers, (int)length).Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+                    return Marshal.PtrToStringAnsi(readers, (int)length).Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
                 }
                 finally
                 {
