@@ -28,12 +28,9 @@ namespace Security.Tests
 
         public CardFixture()
         {
-            var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Security.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
             var cardDir = Path.Combine(Path.GetTempPath(), "norsavex-card-" + Process.GetCurrentProcess().Id);
             var script = Process.Start(new ProcessStartInfo("bash",
-                string.Join(" ", Path.Combine(root, "stubs/card/make-card.sh"), cardDir, UserPin, SoPin, AppDomain.CurrentDomain.BaseDirectory, "bit4ipki.dll"))
+                string.Join(" ", Path.Combine(RepoRoot, "stubs/card/make-card.sh"), cardDir, UserPin, SoPin, AppDomain.CurrentDomain.BaseDirectory, "bit4ipki.dll"))
                 { UseShellExecute = false, RedirectStandardOutput = true });
             script.StandardOutput.ReadToEnd();
             script.WaitForExit();
@@ -57,9 +54,32 @@ namespace Security.Tests
         }
 
         /// <summary>
+        /// The checkout's top folder, where Security.sln stands.
+        /// </summary>
+        public static string RepoRoot
+        {
+            get
+            {
+                var root = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(root, "Security.sln")))
+                    root = Path.GetDirectoryName(root.TrimEnd('/'));
+                return root;
+            }
+        }
+
+        /// <summary>
         /// A certificate for a card key, issued by a key pair made here.
         /// </summary>
         public static System.Security.Cryptography.X509Certificates.X509Certificate2 CertificateFor(RSAPublicKey key, string subject)
+        {
+            return Certificate(new RsaKeyParameters(false, new BigInteger(1, key.Modulus), new BigInteger(1, key.PublicExponent)), subject, DateTime.UtcNow.AddYears(1));
+        }
+
+        /// <summary>
+        /// A certificate for the given public key (a new key pair's when null), signed by a key pair
+        /// made here.
+        /// </summary>
+        public static System.Security.Cryptography.X509Certificates.X509Certificate2 Certificate(AsymmetricKeyParameter publicKey, string subject, DateTime notAfter)
         {
             var generator = new RsaKeyPairGenerator();
             generator.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
@@ -68,9 +88,9 @@ namespace Security.Tests
             certificate.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));
             certificate.SetIssuerDN(new X509Name("CN=Test CA"));
             certificate.SetSubjectDN(new X509Name(subject));
-            certificate.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            certificate.SetNotAfter(DateTime.UtcNow.AddYears(1));
-            certificate.SetPublicKey(new RsaKeyParameters(false, new BigInteger(1, key.Modulus), new BigInteger(1, key.PublicExponent)));
+            certificate.SetNotBefore(DateTime.UtcNow.AddDays(-30));
+            certificate.SetNotAfter(notAfter);
+            certificate.SetPublicKey(publicKey ?? issuer.Public);
             var der = certificate.Generate(new Asn1SignatureFactory("SHA256WithRSA", issuer.Private)).GetEncoded();
             return new System.Security.Cryptography.X509Certificates.X509Certificate2(der);
         }

@@ -54,26 +54,10 @@ namespace Security.Tests
         [Fact]
         public void Renewal_tooltip_counts_days_within_fifteen_and_marks_expired()
         {
-            Func<int, string> tooltip = days => new Cert { X509Certificate2 = CertificateExpiringIn(days) }.RenewalTooltip;
+            Func<int, string> tooltip = days => new Cert { X509Certificate2 = CardFixture.Certificate(null, "CN=Ana", DateTime.UtcNow.AddDays(days).AddHours(1)) }.RenewalTooltip;
             Assert.Equal(Resources.Info_CertExpired, tooltip(-1));
             Assert.Equal(string.Format(Resources.Info_CertRenewalMessage, 10), tooltip(10));
             Assert.Null(tooltip(16));
-        }
-
-        static X509Certificate2 CertificateExpiringIn(int days)
-        {
-            var generator = new Org.BouncyCastle.X509.X509V3CertificateGenerator();
-            var keys = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
-            keys.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 512));
-            var pair = keys.GenerateKeyPair();
-            generator.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.One);
-            generator.SetIssuerDN(new Org.BouncyCastle.Asn1.X509.X509Name("CN=Ana"));
-            generator.SetSubjectDN(new Org.BouncyCastle.Asn1.X509.X509Name("CN=Ana"));
-            generator.SetNotBefore(DateTime.UtcNow.AddDays(-30));
-            generator.SetNotAfter(DateTime.UtcNow.AddDays(days).AddHours(1));
-            generator.SetPublicKey(pair.Public);
-            var signer = new Org.BouncyCastle.Crypto.Operators.Asn1SignatureFactory("SHA256WithRSA", pair.Private);
-            return new X509Certificate2(generator.Generate(signer).GetEncoded());
         }
     }
 }

@@ -32,10 +32,7 @@ namespace Security.Tests
         {
             var client = (ClientSection)ConfigurationManager.GetSection("system.serviceModel/client");
             var port = client.Endpoints.Cast<ChannelEndpointElement>().Single(e => e.Name == "CertificateRenewalSoap").Address.Port;
-            var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Security.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            var exe = Directory.GetFiles(Path.Combine(root, "stubs/CertificateRenewalService/bin"), "CertificateRenewalService.exe", SearchOption.AllDirectories).First();
+            var exe = Directory.GetFiles(Path.Combine(CardFixture.RepoRoot, "stubs/CertificateRenewalService/bin"), "CertificateRenewalService.exe", SearchOption.AllDirectories).First();
             var service = Process.Start(new ProcessStartInfo("mono", exe + " " + port)
                 { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
             Assert.StartsWith("Listening on", service.StandardOutput.ReadLine());
