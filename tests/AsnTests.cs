@@ -75,6 +75,16 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void Utf8String_is_universal_tag_12_both_ways()
+        {
+            var written = Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(new AsnUtf8String("Čakovec").RawData);
+            Assert.Equal("Čakovec", Assert.IsType<Org.BouncyCastle.Asn1.DerUtf8String>(written).GetString());
+
+            var read = Util.Parse(new Org.BouncyCastle.Asn1.DerUtf8String("Zagreb").GetEncoded());
+            Assert.Equal("Zagreb", Assert.IsType<AsnUtf8String>(read).Value);
+        }
+
+        [Fact]
         public void Oid_names_come_from_the_table()
         {
             var oid = AsnObjectIdentifier.Sha1WithRsaEncryption;

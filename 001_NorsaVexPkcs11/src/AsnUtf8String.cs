@@ -48,8 +48,8 @@ namespace NorsaVex.Pkcs11
                 AsnLength asnLength = new AsnLength(byteLength);
 
                 this.RawData = new byte[asnLength.Offset + byteLength];
-                // Util.Parse maps tag 0x08 to this class; both places must keep the same tag.
-                this.RawData[0] = 0x08;
+                // UTF8String is universal tag 12 (0x0C); Util.Parse maps the same tag back to this class.
+                this.RawData[0] = 0x0C;
                 int idx = 1;
                 foreach (byte v in asnLength.RawData)
                 {

@@ -56,7 +56,7 @@ namespace NorsaVex.Pkcs11
                         return new AsnNull();
                     case 0x06:
                         return new AsnObjectIdentifier(rawData);
-                    case 0x08:
+                    case 0x0C:
                         return new AsnUtf8String(rawData);
                     case 0x16:
                         return new AsnIa5String(rawData);
