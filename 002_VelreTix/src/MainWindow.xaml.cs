@@ -62,13 +62,20 @@ namespace VelreTix
 
         private void ReaderList_OnReaderSelected(object sender, ReaderSelectedEventArgs e)
         {
-            CurrentSlot = e.Slot;
-            KeySize = e.KeySize;
-            SessionSingleton.Open();
-            if (new Login { Owner = this }.ShowDialog() == true)
-                Info(true);
-            else if (UnblockPin.Visibility != Visibility.Visible)
-                ShowChooseDevice();
+            try
+            {
+                CurrentSlot = e.Slot;
+                KeySize = e.KeySize;
+                SessionSingleton.Open();
+                if (new Login { Owner = this }.ShowDialog() == true)
+                    Info(true);
+                else if (UnblockPin.Visibility != Visibility.Visible)
+                    ShowChooseDevice();
+            }
+            catch (Exception ex)
+            {
+                ErrorHandler.HandleError(ex);
+            }
         }
 
         public void ShowChooseDevice()

@@ -149,11 +149,14 @@ namespace Cryptware.NCryptoki
         public static readonly Mechanism RSA_PKCS_KEY_PAIR_GEN = new Mechanism(CKM.CKM_RSA_PKCS_KEY_PAIR_GEN);
     }
 
-    /// <summary>A PKCS#11 result other than CKR_OK; ErrorCode is the CKR value.</summary>
+    /// <summary>
+    /// A PKCS#11 result other than CKR_OK; ErrorCode is the CKR value, which also ends the message,
+    /// as the program's ErrorHandler reads it from there.
+    /// </summary>
     public class CryptokiException : Exception
     {
         public CryptokiException(int errorCode, Exception inner = null)
-            : base(((CKR)errorCode).ToString(), inner)
+            : base((CKR)errorCode + " " + errorCode, inner)
         {
             ErrorCode = errorCode;
         }

@@ -370,7 +370,7 @@ namespace VelreTix.UserControls
 			} else {
 				var si = slot.Info;
 				try {
-					if (slot.Token.Info.Label != "dummy to get an error") {
+					if (slot.Token.Info.Label != "dummy to get an error" && !this.Any(x => x.Cryptoki == cryptoki && x.Slot.SlotID == slot.SlotID)) {
 						var src = cryptoki.Manufacturer == Manufacturer.Gemalto
 					          ? new BitmapImage(new Uri(string.Format("pack://application:,,,/Resources/UsbToken.png"), UriKind.Absolute))
 							  : new BitmapImage(new Uri(string.Format("pack://application:,,,/Resources/UsbToken.png"), UriKind.Absolute));
