@@ -37,6 +37,11 @@ namespace Security.Tests
             var sequence = new AsnSequence(Enumerable.Range(0, 150).Select(i => (AsnEncodedData)new AsnNull()).ToArray());
             Assert.Equal(new byte[] { 0x30, 0x82, 0x01, 0x2C }, sequence.RawData.Take(4).ToArray());
             Assert.Equal(150, sequence.Members.Count);
+
+            var text = new string('x', 200);
+            Assert.Equal(text, new AsnOctetString(text).Value);
+            Assert.Equal(text, new AsnUtf8String(text).Value);
+            Assert.Equal(text, new AsnIa5String(text).Value);
         }
 
         [Fact]

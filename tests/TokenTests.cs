@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -134,6 +135,11 @@ namespace Security.Tests
             Assert.True(Pkcs11.FoundSoPin);
             session.ClearSoPinObject();
             Assert.Null(session.FindSoPinObject());
+
+            session.Objects.Create(new CryptokiCollection { new ObjectAttribute(ObjFlags.CKA_CLASS, ObjFlags.CKO_DATA), new ObjectAttribute(ObjFlags.CKA_LABEL, "before") });
+            session.Objects.Create(new CryptokiCollection { new ObjectAttribute(ObjFlags.CKA_CLASS, ObjFlags.CKO_SECRET_KEY), new ObjectAttribute(ObjFlags.CKA_KEY_TYPE, 0x10u),
+                new ObjectAttribute(ObjFlags.CKA_VALUE, new byte[] { 1, 2, 3, 4 }), new ObjectAttribute(ObjFlags.CKA_LABEL, "SO_PIN") });
+            Assert.Equal("SO_PIN", Assert.IsType<SecretKey>(session.FindSoPinObject(true)).Label);
         }
 
         [Fact]
@@ -174,7 +180,10 @@ namespace Security.Tests
                 Assert.IsType<Org.BouncyCastle.Asn1.DerPrintableString>(((Org.BouncyCastle.Asn1.Asn1Sequence)rdn[0])[1]);
 
             var certificate = CardFixture.CertificateFor(pair.RsaPublicKey, "CN=Installed");
-            Assert.IsType<X509Certificate>(session.InstallCertificate(certificate, "Installed", "c9"));
+            var installed = Assert.IsType<X509Certificate>(session.InstallCertificate(certificate, "Installed", "c9"));
+            var structure = Org.BouncyCastle.Asn1.X509.X509CertificateStructure.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(certificate.RawData));
+            Assert.Equal(structure.Issuer.GetEncoded(), installed.Attributes[ObjectAttributeTypes.Issuer].AttributeValue);
+            Assert.Equal(structure.SerialNumber.GetEncoded(), installed.Attributes[ObjectAttributeTypes.SerialNumber].AttributeValue);
             Dictionary<string, PrivateKey> keys;
             Assert.Contains(session.ScanCertificates(out keys), c => c.CertificateValue.SequenceEqual(certificate.RawData));
         }
@@ -216,11 +225,26 @@ namespace Security.Tests
             Assert.Equal("", Pkcs11.GetCn(new X500DistinguishedName("O=Firma")));
         }
 
+        /// <summary>
+        /// Under MONO_IOMAP=all the code's Windows paths resolve here; the driver copy goes to a
+        /// fresh application data folder.
+        /// </summary>
         [Fact]
         public void Firefox_without_a_profile_is_refused()
         {
-            var ex = Assert.Throws<FireFoxException>(() => FireFox.InstallToFirefox("/usr/lib/softhsm/libsofthsm2.so", Manufacturer.Bit4Id, false));
-            Assert.Equal(ResourcesCommon.Firefox_NoProfile, ex.Message);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "norsavex-appdata-" + Guid.NewGuid()));
+            try
+            {
+                var ex = Assert.Throws<FireFoxException>(() => FireFox.InstallToFirefox("/usr/lib/softhsm/libsofthsm2.so", Manufacturer.Bit4Id, false));
+                Assert.Equal(ResourcesCommon.Firefox_NoProfile, ex.Message);
+                var library = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + @"\bit4ipki.dll";
+                ex = Assert.Throws<FireFoxException>(() => FireFox.InstallToFirefox(library, Manufacturer.Bit4Id));
+                Assert.Equal(ResourcesCommon.Firefox_NoProfile, ex.Message);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            }
         }
     }
 }

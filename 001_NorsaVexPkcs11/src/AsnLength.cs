@@ -79,9 +79,9 @@ namespace NorsaVex.Pkcs11
                 }
                 else
                 {
-                    // Values from 128 use long form with one or two bytes: 200 becomes 81 C8, 300
+                    // Values from 128 use long form with one to four bytes: 200 becomes 81 C8, 300
                     // becomes 82 01 2C.
-                    int length = value < 0x100 ? 1 : 2;
+                    int length = value < 0x100 ? 1 : value < 0x10000 ? 2 : value < 0x1000000 ? 3 : 4;
                     this.RawData = new byte[length + 1];
                     this.RawData[0] = (byte)(0x80 + length);
                     for (int idx = 0; idx < length; idx++)

@@ -194,8 +194,8 @@ namespace NorsaVex.Pkcs11
 
 
     /// <summary>
-    /// IA5 text, tag 0x16, encoded and decoded as ASCII; reading uses raw[1] as the byte count, so
-    /// only the single-byte length form reads back.
+    /// IA5 text, tag 0x16, encoded and decoded as ASCII; reading takes the content's start and byte
+    /// count from the length octets, in short or long form.
     /// </summary>
     public class AsnIa5String : System.Security.Cryptography.AsnEncodedData
     {
@@ -220,7 +220,8 @@ namespace NorsaVex.Pkcs11
             get
             {
                 byte[] raw = this.RawData;
-                return System.Text.Encoding.ASCII.GetString(raw, 2, raw[1]);
+                AsnLength length = new AsnLength(raw);
+                return System.Text.Encoding.ASCII.GetString(raw, length.Offset, length.Value);
             }
             set
             {

@@ -30,14 +30,15 @@ namespace NorsaVex.Pkcs11
             get
             {
                 byte[] raw = this.RawData;
-                // Uses raw[1] as the content byte count, so it expects the single-byte length
-                // form.
-                return System.Text.Encoding.UTF8.GetString(raw, 2, raw[1]);
+                // The length octets, in short or long form, give where the content starts and its
+                // byte count.
+                AsnLength length = new AsnLength(raw);
+                return System.Text.Encoding.UTF8.GetString(raw, length.Offset, length.Value);
             }
             set
             {
-                // The setter encodes with ASCII while the getter decodes UTF-8.
-                byte[] v = System.Text.Encoding.ASCII.GetBytes(value);
+                // Encoded as UTF-8, as the getter decodes it.
+                byte[] v = System.Text.Encoding.UTF8.GetBytes(value);
                 this.From(v);
             }
         }

@@ -26,9 +26,10 @@ namespace NorsaVex.Pkcs11
             get
             {
                 byte[] raw = this.RawData;
-                // Content starts at index 2 with raw[1] as its byte count, so only lengths below
-                // 128 read back.
-                return System.Text.Encoding.UTF8.GetString(raw, 2, raw[1]);
+                // The length octets, in short or long form, give where the content starts and its
+                // byte count.
+                AsnLength length = new AsnLength(raw);
+                return System.Text.Encoding.UTF8.GetString(raw, length.Offset, length.Value);
             }
             set
             {

@@ -126,8 +126,9 @@ namespace NorsaVex.Pkcs11
                 new ObjectAttribute(ObjectAttributeTypes.Class, ObjectClasses.Certificate),
                 new ObjectAttribute(ObjectAttributeTypes.CertificateType, CertificateType.X509_PUBLIC_KEY),
                 new ObjectAttribute(ObjectAttributeTypes.Subject, certificate.SubjectName.RawData),
-                new ObjectAttribute(ObjectAttributeTypes.Issuer, certificate.Issuer),
-                new ObjectAttribute(ObjectAttributeTypes.SerialNumber, certificate.SerialNumber),
+                new ObjectAttribute(ObjectAttributeTypes.Issuer, certificate.IssuerName.RawData),
+                // GetSerialNumber gives the serial's bytes least significant first.
+                new ObjectAttribute(ObjectAttributeTypes.SerialNumber, new DerInteger(certificate.GetSerialNumber().Reverse().ToArray()).GetDerEncoded()),
                 new ObjectAttribute(ObjectAttributeTypes.Token, true),
                 new ObjectAttribute(ObjectAttributeTypes.Label, label),
                 new ObjectAttribute(ObjectAttributeTypes.Id, id),

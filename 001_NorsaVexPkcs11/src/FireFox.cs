@@ -42,7 +42,9 @@ namespace NorsaVex.Pkcs11
 
             if (copy)
             {
-                library = draretecFolder + @"bin\" +
+                // The copy stays beside the bin folder, which is deleted at the end, so the module
+                // that Firefox registers keeps its file.
+                library = draretecFolder +
                           libraryPath.Split('\\')[libraryPath.Split('\\').Count() - 1];
                 File.Copy(libraryPath, library, true);
             }

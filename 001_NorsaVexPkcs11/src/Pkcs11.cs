@@ -298,9 +298,11 @@ namespace NorsaVex.Pkcs11
 		/// </summary>
 		static Cryptoki InitCryptoki(string cryptokiFilename, bool checkFunctions = true)
 		{
-			// Callers treat any exception thrown here as "try the next path".
+			// Callers treat any exception thrown here, a failed Initialize included, as "try the
+			// next path".
 			var objCryptoki = new Cryptoki(cryptokiFilename);
 			int r = objCryptoki.Initialize(checkFunctions);
+			CheckResult(r);
 			return objCryptoki;
 		}
 
@@ -450,10 +452,9 @@ namespace NorsaVex.Pkcs11
 				{
 					// Certains Eseal perdent le SoPIN alors je les force tous :(
 					var privateTemplate = new CryptokiCollection { };
-					// An empty template matches every object, and the limit of 1 means only the
-					// first object on the token is examined. It is returned only if it is a secret
-					// key labelled SO_PIN.
-					privateData = session.Objects.Find(privateTemplate, 1);
+					// An empty template matches every object, and up to 100 of them are examined.
+					// The first secret key labelled SO_PIN is returned.
+					privateData = session.Objects.Find(privateTemplate, 100);
 					foreach (object enumerableObject in privateData)
 					{
 						var foundObject = enumerableObject as CryptokiObject;
@@ -471,7 +472,7 @@ namespace NorsaVex.Pkcs11
 										// recent search on any session or token, not per token.
 										FoundSoPin = privateData.Count > 0;
 										if (FoundSoPin)
-											return (CryptokiObject)privateData[0];
+											return secretKey;
 									}
 								}
 							}
@@ -560,6 +561,7 @@ namespace NorsaVex.Pkcs11
 		internal static void DestroyCertificate(this NCryptoki.Session session, NCryptoki.X509Certificate certificate)
 		{
 			int r = session.Objects.Destroy(certificate);
+			CheckResult(r);
 		}
 
 
@@ -898,6 +900,7 @@ namespace NorsaVex.Pkcs11
                         if (toCheckCert.Thumbprint == certificate.Thumbprint)
                         {
                             int r = session.Objects.Destroy(c);
+                            CheckResult(r);
                         }
                     }
                 }

@@ -19,7 +19,7 @@ namespace NorsaVex.Pkcs11
                 // truncates to 0.
                 if (value == 0) return 0;
                 int min = 0;
-                int max = 32;
+                int max = 64;
 
                 //二分探索
                 while (max - min > 1)
