@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using VelreTix.Helpers;
@@ -49,6 +50,27 @@ namespace Security.Tests
             var xml = new Item { Name = "kartica" }.Serialize();
             Assert.Contains("utf-16", xml);
             Assert.Equal("kartica", xml.Deserialize<Item>().Name);
+        }
+
+        [Fact]
+        public void Cert_context_is_read_from_native_memory()
+        {
+            var encoded = new byte[] { 0x30, 0x03, 0x02, 0x01, 0x05 };
+            var bytes = Marshal.AllocHGlobal(encoded.Length);
+            var context = Marshal.AllocHGlobal(5 * IntPtr.Size);
+            Marshal.Copy(encoded, 0, bytes, encoded.Length);
+            Marshal.WriteInt32(context, 0, 1);
+            Marshal.WriteIntPtr(context, IntPtr.Size, bytes);
+            Marshal.WriteInt32(context, 2 * IntPtr.Size, encoded.Length);
+            Marshal.WriteIntPtr(context, 3 * IntPtr.Size, IntPtr.Zero);
+            Marshal.WriteIntPtr(context, 4 * IntPtr.Size, IntPtr.Zero);
+
+            var read = (CertContext)Marshal.PtrToStructure(context, typeof(CertContext));
+            var copy = new byte[read.cbCertEncoded];
+            Marshal.Copy(read.pbCertEncoded, copy, 0, copy.Length);
+            Assert.Equal(encoded, copy);
+            Marshal.FreeHGlobal(context);
+            Marshal.FreeHGlobal(bytes);
         }
 
         [Fact]

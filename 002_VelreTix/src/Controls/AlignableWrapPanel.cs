@@ -96,12 +96,13 @@ namespace VelreTix.Controls
  
                     if (sz.Width > arrangeBounds.Width) //if it is the only element on the line then align and arrange it 
                     { 
-                        // ++i advances past the oversized child, which is arranged alone, so
-                        // firstInLine points at the child after it. The loop's own i++ then also
-                        // skips that next child's width accumulation.
-                        ArrangeLine(accumulatedHeight, sz, arrangeBounds.Width, i, ++i); 
+                        // The oversized child is arranged alone, so the next line starts with the
+                        // child after it, which the loop's own i++ then accumulates.
+                        ArrangeLine(accumulatedHeight, sz, arrangeBounds.Width, i, i + 1); 
                         accumulatedHeight += sz.Height; 
                         curLineSize = new Size(); 
+                        firstInLine = i + 1;
+                        continue;
                     } 
                     firstInLine = i; 
                 }

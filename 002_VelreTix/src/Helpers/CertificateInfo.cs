@@ -11,10 +11,9 @@ namespace VelreTix.Helpers
     {
         public uint dwCertEncodingType;
         /// <summary>
-        /// SizeParamIndex is only honored for method parameters, not struct fields.
+        /// A pointer to cbCertEncoded bytes, read with Marshal.Copy.
         /// </summary>
-        [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)]
-        public byte[] pbCertEncoded;
+        public IntPtr pbCertEncoded;
         public uint cbCertEncoded;
         public IntPtr pCertInfo;
         public IntPtr hCertStore;

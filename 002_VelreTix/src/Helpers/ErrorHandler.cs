@@ -35,21 +35,30 @@ namespace VelreTix.Helpers
             }
             else if (ex.Message.EndsWith(" 48"))
             {
-                // These branches assume MainWindow.Instance is set; a null instance here throws a
-                // NullReferenceException.
-                MainWindow.Instance.Dispatcher.BeginInvoke(new Action(() =>
+                // As above, with no main window yet the box is shown directly.
+                if (MainWindow.Instance == null)
+                    MessageBox.Show(Resources.GeneralErrorWorkingWithCard, ResourcesCommon.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                else
+                {
+                    MainWindow.Instance.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         MessageBox.Show(MainWindow.Instance, Resources.GeneralErrorWorkingWithCard, ResourcesCommon.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                         MainWindow.Instance.ShowChooseDevice();
                     }));
+                }
             }
             else if (ex.Message.EndsWith(" 224"))
             {
-                MainWindow.Instance.Dispatcher.BeginInvoke(new Action(() =>
+                if (MainWindow.Instance == null)
+                    MessageBox.Show(Resources.TokenNotPresent, ResourcesCommon.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                else
+                {
+                    MainWindow.Instance.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         MessageBox.Show(MainWindow.Instance, Resources.TokenNotPresent, ResourcesCommon.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                         MainWindow.Instance.ShowChooseDevice();
                     }));
+                }
             }
             else
             {

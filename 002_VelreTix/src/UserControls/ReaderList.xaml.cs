@@ -95,10 +95,11 @@ namespace VelreTix.UserControls
 				}
 			} catch (CryptokiException ex) {
 				// Reading the token info of an unrecognized card throws with this code; any other
-				// CryptokiException is swallowed without a message.
+				// CryptokiException goes to the error handler.
 				if (ex.ErrorCode == TokenNotRecognized)
 					MessageBox.Show("Unsupported card", ResourcesCommon.Error, MessageBoxButton.OK, MessageBoxImage.Error);
-					
+				else
+					Helpers.ErrorHandler.HandleError(ex);
 			}
 		}
 
@@ -334,9 +335,9 @@ namespace VelreTix.UserControls
 
 		public void AddReader(Slot slot, CryptokiFile cryptoki, ref Dictionary<string, string> unsupportedAtrList, ref List<string> supportedAtrList)
 		{
-			// Entries whose token was pulled are pruned on every add, so the list never keeps a
-			// button for an empty slot.
-			foreach (var r in this.Where(x => !x.Slot.IsTokenPresent).ToList())
+			// Entries whose token was pulled, or whose reader throws when queried as an unplugged
+			// one does, are pruned on every add, so the list never keeps a button for an empty slot.
+			foreach (var r in this.Where(x => { try { return !x.Slot.IsTokenPresent; } catch (Exception) { return true; } }).ToList())
 				this.Remove(r);
 			var allReaderNames = WinSCard.ListReaders();
 			var slotDescription = slot.Info.Description.Trim();

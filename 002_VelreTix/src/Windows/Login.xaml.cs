@@ -64,8 +64,9 @@ namespace VelreTix.Windows
                 catch (Exception ex)
                 {
                     ErrorHandler.HandleError(ex, true);
-                    // A rejected PIN is cleared so the user retypes it.
+                    // A rejected PIN is cleared from both boxes so the user retypes it.
                     Pin1PasswordBox.Password = "";
+                    Pin1TextBox.Text = "";
                 }
             }
             catch (Exception ex)
