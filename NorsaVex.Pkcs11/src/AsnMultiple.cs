@@ -185,7 +185,7 @@ namespace NorsaVex.Pkcs11
                 {
                     // Only the class bits are removed, so a constructed tag keeps 0x20: 0xA0 gives
                     // 0x20, and 0x80 gives 0.
-                    return (byte)(raw[0] - (byte)0x80);
+                    return (byte)(raw[0] - 0x80);
                 }
                 else throw new Exception(LangRes.CanNotDetectContextSpecific);
             }

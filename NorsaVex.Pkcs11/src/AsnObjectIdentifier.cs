@@ -15,8 +15,7 @@ namespace NorsaVex.Pkcs11
         public AsnObjectIdentifier(System.Security.Cryptography.Oid oid)
         {
             this.FriendlyName = oid.FriendlyName;
-            string OidValue = oid.Value;
-            this.From(OidValue);
+            this.From(oid.Value);
         }
 
         public AsnObjectIdentifier(string value)
@@ -75,7 +74,7 @@ namespace NorsaVex.Pkcs11
                 this.From(ms, oidValue);
                 ms.Position = 0;
                 byte[] ba = new byte[ms.Length];
-                int length = ms.Read(ba, 0, ba.Length);
+                ms.Read(ba, 0, ba.Length);
                 ms.Close();
 
                 AsnLength asnLength = new AsnLength(ba.Length);

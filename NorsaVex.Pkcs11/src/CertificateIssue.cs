@@ -39,13 +39,10 @@ namespace NorsaVex.Pkcs11
 
             // This identifier has to agree with the SHA1_RSA_PKCS mechanism in GenSig, or the
             // signature cannot be verified against the request.
-            var key =
-                new CertificationRequest(certificationRequestInfo,
+            return new CertificationRequest(certificationRequestInfo,
                     new AlgorithmIdentifier(PkcsObjectIdentifiers.Sha1WithRsaEncryption,
                         DerNull.Instance),
                     new DerBitString(sig)).GetDerEncoded();
-
-            return key;
         }
 
        /// <summary>
@@ -60,13 +57,10 @@ namespace NorsaVex.Pkcs11
             var certificationRequestInfo = CreateCertificationRequestInfo(distinguishedName, rsaPublicKey, fenteRixX509Converter);
             var sig = GenSig(session, certificationRequestInfo, rsaPrivateKey);
 
-            var key =
-                new CertificationRequest(certificationRequestInfo,
+            return new CertificationRequest(certificationRequestInfo,
                     new AlgorithmIdentifier(PkcsObjectIdentifiers.Sha1WithRsaEncryption,
                         DerNull.Instance),
                     new DerBitString(sig)).GetDerEncoded();
-
-            return key;
         }
 
         /// <summary>
@@ -136,8 +130,7 @@ namespace NorsaVex.Pkcs11
                 new ObjectAttribute(ObjectAttributeTypes.Modifiable, false)
             };
 
-            var cert = session.Objects.Create(template) as Cryptware.NCryptoki.Certificate;
-            return cert;
+            return session.Objects.Create(template) as Cryptware.NCryptoki.Certificate;
         }
 
     }

@@ -107,7 +107,7 @@ namespace NorsaVex.Pkcs11
         private static void CreateFiles(string draretecFolder)
         {
             var binPath = Path.Combine(draretecFolder, @"bin");
-            var info = Directory.CreateDirectory(binPath);
+            Directory.CreateDirectory(binPath);
 
             foreach (var file in _baFiles)
             {

@@ -5,7 +5,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.IO;
 using Cryptware.NCryptoki;
-using System.Diagnostics;
 using System.Security.Cryptography;
 
 using BC =  Org.BouncyCastle;
@@ -485,9 +484,9 @@ namespace NorsaVex.Pkcs11
 					// is changed on either side without the other, the object is no longer found.
 					var privateTemplate = new CryptokiCollection();
 					privateTemplate.Add(new ObjectAttribute(ObjFlags.CKA_CLASS, ObjFlags.CKO_DATA));
-					int j1 = privateTemplate.Add(new ObjectAttribute(ObjFlags.CKA_APPLICATION, SoPinApplication));
-					int j2 = privateTemplate.Add(new ObjectAttribute(ObjFlags.CKA_LABEL, "SO_PIN"));
-					int j3 = privateTemplate.Add(new ObjectAttribute(ObjFlags.CKA_TOKEN, true));
+					privateTemplate.Add(new ObjectAttribute(ObjFlags.CKA_APPLICATION, SoPinApplication));
+					privateTemplate.Add(new ObjectAttribute(ObjFlags.CKA_LABEL, "SO_PIN"));
+					privateTemplate.Add(new ObjectAttribute(ObjFlags.CKA_TOKEN, true));
 
 					privateData = session.Objects.Find(privateTemplate, 1);
 					FoundSoPin = privateData.Count > 0;
@@ -531,7 +530,7 @@ namespace NorsaVex.Pkcs11
 				else
 				{
 					// Tout les autres supports autorisent la suppression de l'objet du SoPin
-					int r = session.Objects.Destroy(privateData);
+					session.Objects.Destroy(privateData);
 				}
 			}
 		}
@@ -576,8 +575,6 @@ namespace NorsaVex.Pkcs11
         [Obsolete("Use GenerateRsaKeyPair")]
         public static NCryptoki.Key[] GenerateKeyPair(this NCryptoki.Session session, string commonName, string id, int keyLength = 2048)
         {
-            var sw = Stopwatch.StartNew();
-
             var publicKeyTemplate = new CryptokiCollection
             {
                 new ObjectAttribute(ObjFlags.CKA_CLASS, ObjFlags.CKO_PUBLIC_KEY),
@@ -606,10 +603,7 @@ namespace NorsaVex.Pkcs11
                 new ObjectAttribute(ObjFlags.CKA_LABEL, commonName)
             };
 
-            var obj = session.GenerateKeyPair(Mechanism.RSA_PKCS_KEY_PAIR_GEN, publicKeyTemplate, privateKeyTemplate);
-            sw.Stop();
-
-            return obj;
+            return session.GenerateKeyPair(Mechanism.RSA_PKCS_KEY_PAIR_GEN, publicKeyTemplate, privateKeyTemplate);
         }
 
         public class RSAKeyPair
@@ -700,7 +694,6 @@ namespace NorsaVex.Pkcs11
 
         public static Key[] GenerateKeyPairDigitalSignature(this Session session, string commonName, string id, int keyLength = 2048, bool encrypt = false)
         {
-            var sw = Stopwatch.StartNew();
             var publicKeyTemplate = new CryptokiCollection
             {
                 new ObjectAttribute(ObjFlags.CKA_CLASS, ObjFlags.CKO_PUBLIC_KEY), 
@@ -730,9 +723,7 @@ namespace NorsaVex.Pkcs11
                 new ObjectAttribute(ObjFlags.CKA_LABEL, commonName), 
                 new ObjectAttribute(ObjFlags.CKA_ID, id)
             };
-            Key[] obj = session.GenerateKeyPair(Mechanism.RSA_PKCS_KEY_PAIR_GEN, publicKeyTemplate, privateKeyTemplate);
-            sw.Stop();
-            return obj;
+            return session.GenerateKeyPair(Mechanism.RSA_PKCS_KEY_PAIR_GEN, publicKeyTemplate, privateKeyTemplate);
         }
 
         public static RSAKeyPair ImportRsaKeyPair(this Session session, RSAParameters keyParams, string label, string id = null, bool privateKeyExtractable = false, bool forceEncryptDecryptParameter = false)
@@ -921,7 +912,7 @@ namespace NorsaVex.Pkcs11
 			// false exports only the public part, which is all the modulus comparison needs.
 			RSAParameters prms = prov.ExportParameters(false);
 			if (prms.Modulus.SequenceEqual(toTestKey)) {
-				int r = session.Objects.Destroy(cryptokiObjectToDestroy);
+				session.Objects.Destroy(cryptokiObjectToDestroy);
 			}
 		}
 
@@ -943,8 +934,7 @@ namespace NorsaVex.Pkcs11
 			store.Open(OpenFlags.ReadWrite);
 			try
 			{
-				X509Certificate2 cert2 = certificateToImport;
-				store.Add(cert2);
+				store.Add(certificateToImport);
 			}
 			finally {
 

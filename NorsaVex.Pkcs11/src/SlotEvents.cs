@@ -146,11 +146,10 @@ namespace NorsaVex.Pkcs11
 
             foreach (CryptokiFile cryptoki in Pkcs11.CryptokiFileList)
             {
-                CryptokiFile cry = cryptoki;
                 //スロットの取得
                 try
                 {
-                    foreach (Slot slot in cry.Cryptoki.ActiveSlots)
+                    foreach (Slot slot in cryptoki.Cryptoki.ActiveSlots)
                     {
                         if (slot != null)
                         {
@@ -158,7 +157,7 @@ namespace NorsaVex.Pkcs11
                             {
                                 if (SlotAdded != null)
                                 {
-                                    SlotAdded(slot, cry);
+                                    SlotAdded(slot, cryptoki);
                                 }
                                 else if (SlotRemoved != null)
                                 {
