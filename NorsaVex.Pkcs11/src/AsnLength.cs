@@ -54,11 +54,11 @@ namespace NorsaVex.Pkcs11
                 if (raw[0] > 0x7f)
                 {
                     byte length = (byte)(raw[0] - 0x80);
-                    int waight = 1;
+                    int weight = 1;
                     for (byte idx = 0; idx < length; idx++)
                     {
-                        value += raw[length - idx] * waight;
-                        waight *= 0x100;
+                        value += raw[length - idx] * weight;
+                        weight *= 0x100;
                     }
                     this._Offset = length + 2;
                 }

@@ -67,11 +67,11 @@ namespace NorsaVex.Pkcs11
         /// The card signs the DER encoding of the request info, which is exactly what a verifier
         /// hashes.
         /// </summary>
-        private static byte[] GenSig(Session session, CertificationRequestInfo DI, RSAPrivateKey rsaPrivateKey)
+        private static byte[] GenSig(Session session, CertificationRequestInfo certificationRequestInfo, RSAPrivateKey rsaPrivateKey)
         {
             Pkcs11.CheckResult(session.SignInit(Cryptware.NCryptoki.Mechanism.SHA1_RSA_PKCS, rsaPrivateKey), false);
 
-            return session.Sign(DI.GetDerEncoded());
+            return session.Sign(certificationRequestInfo.GetDerEncoded());
         }
 
         /// <summary>

@@ -942,7 +942,7 @@ namespace NorsaVex.Pkcs11
 			}
 		}
 
-        private static void TestInstalledCertificate(string thumprint)
+        private static void TestInstalledCertificate(string thumbprint)
         {
 			X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
 			store.Open(OpenFlags.ReadWrite);
@@ -950,7 +950,7 @@ namespace NorsaVex.Pkcs11
 			{
 				// validOnly = true returns only certificates that pass validation. Exactly one
 				// match is required.
-				X509Certificate2Collection col = store.Certificates.Find(X509FindType.FindByThumbprint, thumprint, true);
+				X509Certificate2Collection col = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, true);
 				if (col.Count == 1)
 				{
 					RSACryptoServiceProvider key = (RSACryptoServiceProvider)col[0].PrivateKey;

@@ -14,13 +14,13 @@ namespace VelreTix.Helpers
         /// double-quoted value; group 2 is the value. Example: SubjectDN = "CN=x" gives CN=x. An
         /// empty value or no match returns null.
         /// </summary>
-        private static string GetGroup(string text, string matchText, int gorupNumber, RegexOptions regexOptions = RegexOptions.Singleline)
+        private static string GetGroup(string text, string matchText, int groupNumber, RegexOptions regexOptions = RegexOptions.Singleline)
         {
             // matchText is inserted unescaped, so regex metacharacters in it change the pattern.
             Regex rx = new Regex("(" + matchText + "\\s*=\\s\")([^\"]*)(\")", regexOptions);
             Match m = rx.Match(text);
-            if (m.Groups.Count > gorupNumber && m.Groups[gorupNumber].Value != "")
-                return m.Groups[gorupNumber].Value;
+            if (m.Groups.Count > groupNumber && m.Groups[groupNumber].Value != "")
+                return m.Groups[groupNumber].Value;
 
             return null;
         }

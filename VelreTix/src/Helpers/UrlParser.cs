@@ -7,7 +7,7 @@ namespace VelreTix.Helpers
 {
     static class UrlParser
     {
-        private const string JallevanSignSheme = "pabasign";
+        private const string JallevanSignScheme = "pabasign";
         private const string JallevanSignAuthority = "sign";
 
         public static Dictionary<string, string> Values { get; private set; }
@@ -21,7 +21,7 @@ namespace VelreTix.Helpers
 
         public static void Parse(Uri startUri)
         {
-            if (startUri.Scheme.ToLower() != JallevanSignSheme)
+            if (startUri.Scheme.ToLower() != JallevanSignScheme)
                 throw new Exception(Resources.ExceptionWrongScheme);
             if (startUri.Host.ToLower() != JallevanSignAuthority)
                 throw new Exception(Resources.ExceptionWrongUri);

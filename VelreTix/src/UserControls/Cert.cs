@@ -45,8 +45,8 @@ namespace VelreTix.UserControls
 				// count.
 				if (timespan.TotalMilliseconds < 0) return Properties.Resources.Info_CertExpired;
 
-				var date = TimeSpan.FromDays(RenewalDaysBeforeExpiration);
-				if (timespan > date) return null;
+				var renewalPeriod = TimeSpan.FromDays(RenewalDaysBeforeExpiration);
+				if (timespan > renewalPeriod) return null;
 				else return String.Format(Properties.Resources.Info_CertRenewalMessage, (int)timespan.TotalDays);
 			}
 		}

@@ -39,13 +39,13 @@ namespace VelreTix.UserControls
 			this.Add(certificate);
 		}
 
-		internal void RemoveCert(string thumbnprint)
+		internal void RemoveCert(string thumbprint)
 		{
 			try
 			{
 				// Matches on Thumbprint and removes only the first match; an unknown thumbprint
 				// leaves the list unchanged.
-				var cert = this.FirstOrDefault(x => thumbnprint == x.X509Certificate2.Thumbprint);
+				var cert = this.FirstOrDefault(x => thumbprint == x.X509Certificate2.Thumbprint);
 				if (cert != null) Remove(cert);
 			}
 			catch { }

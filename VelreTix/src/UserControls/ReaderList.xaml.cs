@@ -319,9 +319,9 @@ namespace VelreTix.UserControls
 		private Dictionary<string, string> GetSlotsFromCryptoki(CryptokiFile cryptokiFile, Dictionary<string, string> unsupportedAtrList, ref List<string> supportedAtrList)
 		{
 			var activeSlots = cryptokiFile.Cryptoki.ActiveSlots;
-			foreach (var ts in activeSlots) {
+			foreach (var slot in activeSlots) {
 				try {
-					AddReader(ts, cryptokiFile, ref unsupportedAtrList, ref supportedAtrList);
+					AddReader(slot, cryptokiFile, ref unsupportedAtrList, ref supportedAtrList);
 				} catch (CryptokiException ex) {
 					// A slot without a token is normal here and is not logged.
 					if (ex.ErrorCode != TokenNotPresent)
