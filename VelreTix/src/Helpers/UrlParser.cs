@@ -53,8 +53,7 @@ namespace VelreTix.Helpers
             string data = @"Amount:100.00KN|Reason:Nešto:i još nešto|SourceTRR:347923847|DestTRR1:239874629|DestTRR2:239874629|DestTRR3:239874629|DestTRR4:239874629|DestTRR5:239874629|DestTRR6:239874629|DestTRR7:239874629|DestTRR8:239874629";
             byte[] bytesToSign = Encoding.UTF8.GetBytes(data);
             string encodedBytes = Convert.ToBase64String(bytesToSign);
-            Uri uri = new Uri("pabasign://sign/" + encodedBytes);
-            return uri;
+            return new Uri("pabasign://sign/" + encodedBytes);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace VelreTix.UserControls
 				Dispatcher.Invoke(new Action(() => MainWindow.Instance.Cursor = Cursors.Wait));
 				Dispatcher.Invoke(new Action(() =>
 				{
-					if ((Readers) ReaderListBox.ItemsSource != null)
+					if (ReaderListBox.ItemsSource != null)
 						((Readers) ReaderListBox.ItemsSource).RefreshReaders(cryptoki);
 				}));
 				// Keeps the wait cursor visible for a moment, even when the refresh finishes at
@@ -369,7 +369,6 @@ namespace VelreTix.UserControls
 					unsupportedAtrList.Add(atr.ToLower(), card.Name);
 				Tools.AddToLog(string.Format("ATR {0} not supported in {1} (Reader: {2})", atr, cryptoki.Manufacturer, slot.Info.Description));
 			} else {
-				var si = slot.Info;
 				try {
 					if (slot.Token.Info.Label != "dummy to get an error" && !this.Any(x => x.Cryptoki == cryptoki && x.Slot.SlotID == slot.SlotID)) {
 						var src = cryptoki.Manufacturer == Manufacturer.Gemalto

@@ -49,8 +49,7 @@ namespace VelreTix.UserControls
         public void StartIssue()
         {
             LogTextBlock.Document.Blocks.Clear();
-            Thread cs = new Thread(IssueCertificateThread);
-            cs.Start();
+            new Thread(IssueCertificateThread).Start();
         }
         #endregion
 

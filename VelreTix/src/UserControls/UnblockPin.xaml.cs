@@ -134,7 +134,7 @@ namespace VelreTix.UserControls
 
                 // PKCS#11 InitPIN sets the user PIN and needs a security officer session, so the
                 // PUK login must come first.
-                Pkcs11.CheckResult(SessionSingleton.GetSession().Login((uint)NorsaVex.Pkcs11.UserType.CKU_SO, soPin), true);
+                Pkcs11.CheckResult(SessionSingleton.GetSession().Login(NorsaVex.Pkcs11.UserType.CKU_SO, soPin), true);
                 try
                 {
                     Pkcs11.CheckResult(SessionSingleton.GetSession().InitPIN(pin1));
